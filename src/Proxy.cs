@@ -1,0 +1,87 @@
+using ElneRex.Net.Win32;
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Linq;
+using System.Runtime.InteropServices;
+
+namespace ElneRex.Net
+{
+	/// <summary>
+	/// Wrap c++ dll by c# code.
+	/// </summary>
+	public class Proxy
+	{
+		/// <summary>
+		/// Recognize from 8bit image.
+		/// </summary>
+        /// <param name="image">Bmp image must indicate 8bit or 24bit. </param>
+		/// <returns>Resultif type json. </returns>
+		public static string RecogFromBMPToJSON(Image image)
+		{
+			// The image is re-encoded as a complete BMP file, headers included, and the engine
+			// receives the address of those bytes.
+			var imgPtr = Utils.ConvertImageToIntPtr(image);
+			return NativeMethods.RecogFromBMPToJSON(imgPtr);
+		}
+
+		/// <summary>
+		/// Recognize from 8bit image.
+		/// </summary>
+		/// <param name="image"> Bmp image must indicate 8bit or 24bit. </param>
+		/// <returns> Structure of container information.</returns>
+		/// <exception cref="ExternalException"></exception>
+		public static Data.ContainerCodeData RecogFromBMP(Image image)
+		{
+			var imgPtr = Utils.ConvertImageToIntPtr(image);
+			int bitCount = Image.GetPixelFormatSize(image.PixelFormat);
+
+			// alloc unmanaged struct memory
+			IntPtr unmanagedStructPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(new Data.ContainerCodeData()));
+			// The output block is zero-filled from a default struct before the call, so fields the
+			// engine leaves untouched read back as zero or empty.
+			Marshal.StructureToPtr(new Data.ContainerCodeData(), unmanagedStructPtr, false);
+
+			Data.InitSet iniSet = new Data.InitSet();
+
+			var result = NativeMethods.RecogFromBMP(imgPtr,ref iniSet,unmanagedStructPtr);
+
+			// get back Result structure
+			Data.ContainerCodeData containerCodeData = (Data.ContainerCodeData)Marshal.PtrToStructure(unmanagedStructPtr, typeof(Data.ContainerCodeData));
+
+			// free unmanaged struct memory
+			Marshal.FreeCoTaskMem(unmanagedStructPtr);
+
+			// Codes -9, -8 and -7 carry fixed messages, and -4 to -1 use the text returned in
+			// msgLicense. Every other value, zero or positive included, returns the data.
+			switch (result)
+			{
+				case -9:
+					throw new ExternalException("Its not 8 or 24bit image");
+
+				case -8: 
+                                  throw new ExternalException("Not found plate region");
+
+				case -7:
+					throw new ExternalException("Not plate region");
+
+
+				case -4:
+				case -3:  
+				case -2: 
+				case -1: 
+					throw new ExternalException(containerCodeData.msgLicense);
+
+
+				default:
+					return containerCodeData;
+			}
+		}
+
+	}
+
+
+
+
+
+}
