@@ -38,8 +38,9 @@ namespace ElneRex.Net
 
 			// alloc unmanaged struct memory
 			IntPtr unmanagedStructPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(new Data.ContainerCodeData()));
-			// The output block is zero-filled from a default struct before the call, so fields the
-			// engine leaves untouched read back as zero or empty.
+			// The output block is zero-filled before the call (StructureToPtr skips the null pPlate
+			// array), so fields the engine leaves untouched read back as zero or empty.
+			Marshal.Copy(new byte[Marshal.SizeOf(typeof(Data.ContainerCodeData))], 0, unmanagedStructPtr, Marshal.SizeOf(typeof(Data.ContainerCodeData)));
 			Marshal.StructureToPtr(new Data.ContainerCodeData(), unmanagedStructPtr, false);
 
 			Data.InitSet iniSet = new Data.InitSet();
