@@ -40,7 +40,8 @@ namespace ElneRex.Net
 			IntPtr unmanagedStructPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(new Data.ContainerCodeData()));
 			// The output block is zero-filled before the call (StructureToPtr skips the null pPlate
 			// array), so fields the engine leaves untouched read back as zero or empty.
-			Marshal.Copy(new byte[Marshal.SizeOf(typeof(Data.ContainerCodeData))], 0, unmanagedStructPtr, Marshal.SizeOf(typeof(Data.ContainerCodeData)));
+			var zeros = new byte[Marshal.SizeOf(typeof(Data.ContainerCodeData))];
+			Marshal.Copy(zeros, 0, unmanagedStructPtr, zeros.Length);
 			Marshal.StructureToPtr(new Data.ContainerCodeData(), unmanagedStructPtr, false);
 
 			Data.InitSet iniSet = new Data.InitSet();
