@@ -22,7 +22,9 @@ namespace ElneRex.Net
 			// The image is re-encoded as a complete BMP file, headers included, and the engine
 			// receives the address of those bytes.
 			var imgPtr = Utils.ConvertImageToIntPtr(image);
-			return NativeMethods.RecogFromBMPToJSON(imgPtr);
+			var json = NativeMethods.RecogFromBMPToJSON(imgPtr);
+			Marshal.FreeHGlobal(imgPtr);
+			return json;
 		}
 
 		/// <summary>
@@ -47,6 +49,7 @@ namespace ElneRex.Net
 			Data.InitSet iniSet = new Data.InitSet();
 
 			var result = NativeMethods.RecogFromBMP(imgPtr,ref iniSet,unmanagedStructPtr);
+			Marshal.FreeHGlobal(imgPtr);
 
 			// get back Result structure
 			Data.ContainerCodeData containerCodeData = (Data.ContainerCodeData)Marshal.PtrToStructure(unmanagedStructPtr, typeof(Data.ContainerCodeData));

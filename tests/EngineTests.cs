@@ -34,6 +34,21 @@ public class EngineTests
 	}
 
 	[Fact]
+	public void RecognitionReleasesTheImageBuffer()
+	{
+		var image = new Bitmap(1000, 1000, PixelFormat.Format32bppArgb); // 4 MB a call
+		long Used() { GC.Collect(); return System.Diagnostics.Process.GetCurrentProcess().WorkingSet64; }
+		Proxy.RecogFromBMPToJSON(image);
+		var before = Used();
+		for (int i = 0; i < 10; i++)
+		{
+			Proxy.RecogFromBMPToJSON(image);
+			Assert.Throws<ExternalException>(() => Proxy.RecogFromBMP(image));
+		}
+		Assert.InRange(Used() - before, long.MinValue, 30 << 20);
+	}
+
+	[Fact]
 	public void RecogFromBMPToJSONCarriesTheCode()
 	{
 		Assert.Contains("\"szLicense\":\"TGHU9876542\"", Proxy.RecogFromBMPToJSON(Draw("TGHU 987654 2")));

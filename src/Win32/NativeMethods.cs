@@ -40,7 +40,7 @@ namespace ElneRex.Net.Win32
 		/// Convert image object to IntPtr object
 		/// </summary>
 		/// <param name="image">image object</param>
-		/// <returns>converted IntPtr object</returns>
+		/// <returns>converted IntPtr object, to be released with Marshal.FreeHGlobal</returns>
 		public static IntPtr ConvertImageToIntPtr(Image image)
 		{
 			byte[] buff = null;
@@ -51,11 +51,12 @@ namespace ElneRex.Net.Win32
 				image.Save(ms, ImageFormat.Bmp);
 				buff = ms.ToArray();
 			}
-			// Pinning stops the garbage collector from moving the buffer, so the returned address
-			// stays valid while native code reads it.
-			GCHandle gch = GCHandle.Alloc(buff, GCHandleType.Pinned);
+			// The bytes are copied to unmanaged memory, which the garbage collector never moves, so
+			// the returned address stays valid while native code reads it, until the caller frees it.
+			IntPtr ptr = Marshal.AllocHGlobal(buff.Length);
+			Marshal.Copy(buff, 0, ptr, buff.Length);
 
-			return gch.AddrOfPinnedObject();
+			return ptr;
 		}
 	}
 }
