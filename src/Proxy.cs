@@ -36,7 +36,6 @@ namespace ElneRex.Net
 		public static Data.ContainerCodeData RecogFromBMP(Image image)
 		{
 			var imgPtr = Utils.ConvertImageToIntPtr(image);
-			int bitCount = Image.GetPixelFormatSize(image.PixelFormat);
 
 			// alloc unmanaged struct memory
 			IntPtr unmanagedStructPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(new Data.ContainerCodeData()));
