@@ -16,7 +16,7 @@ namespace ElneRex.Net
 		/// Recognize from 8bit image.
 		/// </summary>
         /// <param name="image">Bmp image must indicate 8bit or 24bit. </param>
-		/// <returns>Resultif type json. </returns>
+		/// <returns>Result of type json. </returns>
 		public static string RecogFromBMPToJSON(Image image)
 		{
 			// The image is re-encoded as a complete BMP file, headers included, and the engine
